@@ -117,7 +117,7 @@ internal static class BrivelinNailsSetup
         CreateShortcut(Path.Combine(startMenuDirectory, "Desinstalar Brivelin Nails.lnk"), uninstallerPath, installDirectory, "Desinstalar Brivelin Nails", uninstallerPath);
     }
 
-    private static void CreateShortcut(string shortcutPath, string targetPath, string workingDirectory, string description, string icon)
+    private static void CreateShortcut(string shortcutPath, string targetPath, string workingDirectory, string description, string iconPath)
     {
         Type shellType = Type.GetTypeFromProgID("WScript.Shell");
         dynamic shell = Activator.CreateInstance(shellType);
@@ -125,7 +125,7 @@ internal static class BrivelinNailsSetup
         shortcut.TargetPath = targetPath;
         shortcut.WorkingDirectory = workingDirectory;
         shortcut.Description = description;
-        shortcut.IconLocation = icon + ",0";
+        shortcut.IconLocation = iconPath + ",0";
         shortcut.Save();
     }
 
