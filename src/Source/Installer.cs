@@ -145,11 +145,11 @@ internal static class BrivelinNailsSetup
         }
     }
 
-    private static bool HasArgument(string[] args, string value)
+    private static bool HasArgument(string[] args, string argument)
     {
         foreach (string item in args)
         {
-            if (string.Equals(item, value, StringComparison.OrdinalIgnoreCase)) return true;
+            if (string.Equals(item, argument, StringComparison.OrdinalIgnoreCase)) return true;
         }
         return false;
     }
